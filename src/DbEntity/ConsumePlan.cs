@@ -21,6 +21,22 @@ namespace Selvovio.CCManage.BLL.DbEntity
     /// </summary>
     public class ConsumePlan : Entity
     {
+        /// <summary>
+        /// 计划类型:0还款,1刷卡
+        /// </summary>
+        public enum PlanType
+        {
+            Back = 0,
+            Consume = 1
+        }
+
+        /// <summary>
+        /// 处理状态:1已处理(0为计划中)
+        /// </summary>
+        public enum DealType
+        {
+            Deal = 1
+        }
       
 
         #region Properties

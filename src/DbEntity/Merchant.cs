@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Selvovio.CCManage.BLL.DAL;
 using System.ComponentModel;
-using Selvovio.CCManage.BLL.DAL.Converter;
 
 namespace Selvovio.CCManage.BLL.DbEntity
 {
