@@ -44,7 +44,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             get { return _enableWeekDays; }
             set
             {
-                if (_enableWeekDays.Length != 7)
+                if (value.Length != 7)
                 {
                     throw new Exception("计划设置天数不符合要求，应该为7天");
                 }
