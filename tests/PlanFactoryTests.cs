@@ -68,7 +68,7 @@ namespace Selvovio.CCManage.BLL.Tests
             Rule = context.PlanRule.Single(r => r.PlanName == Rule.PlanName);
         }
 
-        private static Period AddPeriod(DateTime month)
+        public static Period AddPeriod(DateTime month)
         {
             var context = DbContext.Instance;
             var period = context.Period.FirstOrDefault(p => p.PName == month.ToString("yyyy-MM"));
