@@ -150,7 +150,7 @@ namespace Selvovio.CCManage.BLL
         public static string GetTextInfo()
         {
             Byte[] pucCHMsg = new Byte[256];
-            Byte[] pucPHMsg = new Byte[256];
+            Byte[] pucPHMsg = new Byte[1024];
             Byte[] pucCardInfo = new Byte[256];
             Byte[] pucCardSN = new byte[256];
 
