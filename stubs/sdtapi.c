@@ -14,10 +14,14 @@
 #define SDT_NO_CARD 0x80
 #define SDT_NO_READER 0x01
 
-static FILE *open_card(void)
+/* SDT_OK with the card's file open in *card, or the code that says why there is none. */
+static int open_card(int port, FILE **card)
 {
     const char *path = getenv("SDT_CARD");
-    return path == NULL ? NULL : fopen(path, "rb");
+    if (port != READER_PORT)
+        return SDT_NO_READER;
+    *card = path == NULL ? NULL : fopen(path, "rb");
+    return *card == NULL ? SDT_NO_CARD : SDT_OK;
 }
 
 int SDT_OpenPort(int port)
@@ -33,11 +37,9 @@ int SDT_GetSAMStatus(int port, int ifOpen)
 int SDT_StartFindIDCard(int port, unsigned char *manaInfo, int ifOpen)
 {
     FILE *card;
-    if (port != READER_PORT)
-        return SDT_NO_READER;
-    card = open_card();
-    if (card == NULL)
-        return SDT_NO_CARD;
+    int status = open_card(port, &card);
+    if (status != SDT_OK)
+        return status;
     fclose(card);
     return SDT_CARD_FOUND;
 }
@@ -51,11 +53,9 @@ int SDT_ReadBaseMsg(int port, unsigned char *chMsg, unsigned int *chMsgLen,
                     unsigned char *phMsg, unsigned int *phMsgLen, int ifOpen)
 {
     FILE *card;
-    if (port != READER_PORT)
-        return SDT_NO_READER;
-    card = open_card();
-    if (card == NULL)
-        return SDT_NO_CARD;
+    int status = open_card(port, &card);
+    if (status != SDT_OK)
+        return status;
     *chMsgLen = (unsigned int)fread(chMsg, 1, 256, card);
     *phMsgLen = (unsigned int)fread(phMsg, 1, 1024, card);
     fclose(card);
