@@ -463,13 +463,13 @@ namespace Selvovio.CCManage.BLL
         /// </summary>
         public static IEnumerable<ConsumePlan> GetConsumePlan(DbContext context)
         {
-            // Plans whose period is missing are dropped. Only PeriodMonth comes from the joined
-            // period; PeriodName is copied from the plan itself.
+            // Plans whose period is missing are dropped. PeriodName and PeriodMonth come from the
+            // joined period.
             return from plan in context.ConsumePlan
                    join period in context.Period on plan.PeriodID equals period.PID
                    select new ConsumePlan
                    {
-                       PeriodName = plan.PeriodName,
+                       PeriodName = period.PName,
                        PeriodID = plan.PeriodID,
                        Amount = plan.Amount,
                        RealAmount = plan.RealAmount,

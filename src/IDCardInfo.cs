@@ -54,9 +54,8 @@ namespace Selvovio.CCManage.BLL
                 {
                     File.Delete(photoPath);
                 }
-                // FileMode.Append creates the .wlt file if it is missing and otherwise adds to its
-                // end.
-                FileStream fs = new FileStream(string.Format(Application.StartupPath + "/Photos/{0}.wlt", IDCardNo + "_" + Name), FileMode.Append);
+                // FileMode.Create replaces any earlier .wlt, so it holds this read's photo alone.
+                FileStream fs = new FileStream(string.Format(Application.StartupPath + "/Photos/{0}.wlt", IDCardNo + "_" + Name), FileMode.Create);
                 fs.Write(pucPHMsg, 0, pucPHMsg.Length);
                 fs.Close();
 

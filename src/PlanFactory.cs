@@ -262,7 +262,7 @@ namespace Selvovio.CCManage.BLL
             var merQr = DbContext.GetMerchant(DbContext.Instance);
 
             var standerList = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && (bool)m.Enable);
-            var health = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && (bool)m.Enable);
+            var health = merQr.Where(m => m.BusinessTypeName == BusinessType.优惠类.ToString() && (bool)m.Enable);
             var public_Public = merQr.Where(m => m.BusinessTypeName == BusinessType.公益类.ToString() && (bool)m.Enable);
 
             // Upper bound on what merchants can absorb: each type's quota times the largest

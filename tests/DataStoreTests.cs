@@ -185,7 +185,8 @@ namespace Selvovio.CCManage.BLL.Tests
             period = Context.Period.Single(p => p.PName == period.PName);
             Context.ConsumePlan.AddToDatabase(new ConsumePlan { CreditCardNO = normalNo, PeriodID = period.PID, Amount = 100, PlanDealDate = "2026-12-20" });
             Context.ReloadPlan();
-            Assert.Equal("2026-12", DbContext.GetConsumePlan(Context).Single(p => p.CreditCardNO == normalNo).PeriodMonth);
+            var viewed = DbContext.GetConsumePlan(Context).Single(p => p.CreditCardNO == normalNo);
+            Assert.Equal(new[] { "2026-12", period.PName }, new[] { viewed.PeriodMonth, viewed.PeriodName });
 
             var agent = new Agent { Name = FreshDatabase.NewKey("A") };
             Context.Agent.AddToDatabase(agent);

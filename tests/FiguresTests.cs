@@ -204,6 +204,7 @@ namespace Selvovio.CCManage.BLL.Tests
         public void SpellCodeGivesInitials()
         {
             Assert.Equal("ZSA", SpellHelper.GetSpellCode("张三a"));
+            Assert.Equal("XXXX", SpellHelper.GetSpellCode("薛学选迅"));
             Assert.Equal("?", SpellHelper.GetSpellCode("，"));
             Assert.Equal("", SpellHelper.GetSpellCode(""));
         }

@@ -8,7 +8,8 @@ namespace Selvovio.CCManage.BLL.Tests
 {
     /// <summary>
     /// Rows a card needs to be planned, entered through DbContext.Instance once per run: this
-    /// month's period with the card's bill, two enabled merchants of each BusinessType, and a rule.
+    /// month's period with the card's bill, two enabled merchants of each BusinessType (优惠类 with
+    /// the highest limit), and a rule.
     /// </summary>
     public class PlanSeed
     {
@@ -52,7 +53,7 @@ namespace Selvovio.CCManage.BLL.Tests
                 context.ReloadBusiness();
                 business = context.Business.Single(b => b.MccID == business.MccID);
                 for (int i = 0; i < 2; i++)
-                    context.Merchant.AddToDatabase(new Merchant { MName = FreshDatabase.NewKey("POS"), BusinessID = business.BUID, AcquirerID = "900", BusinessRate = 0.78f, ConsumeLimit = 20000, Enable = true, Usedate = "2026-01-01" });
+                    context.Merchant.AddToDatabase(new Merchant { MName = FreshDatabase.NewKey("POS"), BusinessID = business.BUID, AcquirerID = "900", BusinessRate = 0.78f, ConsumeLimit = type == BusinessType.优惠类 ? 30000 : 20000, Enable = true, Usedate = "2026-01-01" });
             }
             Rule = new PlanRule
             {
@@ -154,6 +155,8 @@ namespace Selvovio.CCManage.BLL.Tests
             Assert.Contains("未到账单日", fails(Seed.CardWith(c => c.BillDate = 1), rule, Seed.NextPeriod.PID));
             Assert.Contains("归还金额太少", fails(Seed.CardWith(c => c.NotPlan = 500), rule, Seed.Period.PID));
             Assert.Contains("小于要还款的数量", fails(Seed.CardWith(c => c.NotPlan = 100000000), rule, Seed.Period.PID));
+            var topClassOnly = new PlanRule { EnableWeekDays = "0111110", PURTopClass = 1, PaybackTimes = 3 };
+            Assert.Contains("总消费额度：30000元", fails(Seed.CardWith(c => c.NotPlan = 40000), topClassOnly, Seed.Period.PID));
 
             var noDays = new PlanRule { EnableWeekDays = "0000000", PURGenral = 2, PaybackTimes = 3 };
             Assert.Contains("每天最多只能安排一笔还款", fails(Seed.CardWith(c => { }), noDays, Seed.Period.PID));

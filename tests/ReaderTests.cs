@@ -47,7 +47,8 @@ namespace Selvovio.CCManage.BLL.Tests
             using (var reader = new CopIDCardReader())
             {
                 reader.GetNewIDCard += (s, e) => card = e.CardInfo;
-                reader.GetTips += (s, e) => { lock (tips) tips.Add(e.Message); if (e.Message == "信息读取成功") read.Set(); };
+                // Two reads of the same card, so that the second must replace the first's photo.
+                reader.GetTips += (s, e) => { lock (tips) { tips.Add(e.Message); if (tips.Count(t => t == "信息读取成功") == 2) read.Set(); } };
                 reader.StartReadCard();
                 Assert.True(read.Wait(10000));
                 TakeCardAway();
@@ -57,7 +58,8 @@ namespace Selvovio.CCManage.BLL.Tests
 
             Assert.Equal(new[] { "张三", "男", "汉", "19800101", "北京市东城区东长安街1号", "110101198001010011", "北京市公安局东城分局", "2010.01.01-2030.01.01" },
                 new[] { card.Name, card.Sex, card.Nation, card.Brithday, card.Address, card.IDCardNo, card.PublishOrg, card.Validate });
-            Assert.NotNull(card.Photo);
+            Assert.Equal(300, new FileInfo(Path.Combine(System.Windows.Forms.Application.StartupPath, "Photos", "110101198001010011_张三.wlt")).Length);
+            Assert.Equal(100, card.Photo.Width);
             Assert.Contains("请放身份证到读卡区域...", tips);
             Thread.Sleep(700);
             int count = tips.Count;
