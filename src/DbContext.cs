@@ -171,7 +171,7 @@ namespace Selvovio.CCManage.BLL
         /// <summary>
         /// Constructs every table before filling any of them. If one CreateData call throws, the
         /// tables after it stay empty instead of null, and the exception message is appended to
-        /// errlog.txt in the startup folder.
+        /// errlog.txt in the startup folder and shown to the user.
         /// </summary>
         private void InitializeData()
         {
@@ -213,6 +213,7 @@ namespace Selvovio.CCManage.BLL
             catch (Exception ex)
             {
                 File.AppendAllText(Application.StartupPath + @"\errlog.txt", DateTime.Now.ToString() + ":" + ex.Message);
+                MessageBox.Show(ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -298,6 +299,10 @@ namespace Selvovio.CCManage.BLL
                             // without one makes pi null, and the next line throws.
                             PropertyInfo pi = type.GetProperty(dc.ColumnName);
                             var val = dr[dc];
+                            // A NULL leaves a value-type property (number, enum, bool) as a new
+                            // entity has it; a NULL text column still becomes "".
+                            if (val is DBNull && pi.PropertyType.IsValueType)
+                                continue;
                             if (pi.PropertyType.IsEnum)
                             {
                                 // Parses the text form of the stored value. A stored "2" gives the

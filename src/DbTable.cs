@@ -200,11 +200,13 @@ namespace Selvovio.CCManage.BLL
         public void SaveChanges()
         {
             // Inserts each staged row in order and raises EntityAdded for each one; the rows are
-            // already in the list from AddToCache. If an insert throws, addedEntities is not
-            // cleared and SaveFinished is not raised.
-            foreach (TEntity item in this.addedEntities)
+            // already in the list from AddToCache. Each inserted row leaves addedEntities, so if an
+            // insert throws, only the rows not yet inserted stay staged and SaveFinished is not
+            // raised.
+            foreach (TEntity item in this.AddEntities)
             {
                 this.ExcuteCmd(SQLGenerator.Insert((IEntity)(object)item));
+                this.addedEntities.Remove(item);
                 this.OnEneityChanged(item);
 
             }

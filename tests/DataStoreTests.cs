@@ -50,6 +50,10 @@ namespace Selvovio.CCManage.BLL.Tests
                 Assert.Contains(tables.Rows.Cast<System.Data.DataRow>(), r => (string)r[0] == "AgentTradeRecord");
             }
             context.PlanRule.AddToDatabase(new PlanRule { PlanName = FreshDatabase.NewKey("job1"), FreeMode = true });
+            // A row entered outside the program, with NULL in its integer columns.
+            string bare = FreshDatabase.NewKey("C");
+            using (var conn = new SQLiteConnection(DbContext.dbConnectionString))
+                SQLiteHelper.ExecuteNonQuery(SQLiteHelper.CreateCommand(conn, "insert into Customer (CID, Name) values (@id, '无代理')", new SQLiteParameter("@id", bare)));
 
             // Each Reload reads its table again and throws when the table does not load.
             var customers = context.Customer;
@@ -59,6 +63,7 @@ namespace Selvovio.CCManage.BLL.Tests
             context.ReloadUserAccounts();
             Assert.Same(customers, context.Customer);
             Assert.Contains(context.PlanRule, r => r.FreeMode);
+            Assert.Equal(new Customer().Status, context.Customer.Single(c => c.CID == bare).Status);
         }
 
         [Fact]
@@ -126,6 +131,22 @@ namespace Selvovio.CCManage.BLL.Tests
             table.AddToCache(cleared);
             table.ClearCache();
             table.SaveChanges();
+
+            // An insert that fails part way leaves staged only the rows not yet inserted, so a retry
+            // inserts each row once.
+            var customers = Context.Customer;
+            var taken = new Customer { CID = FreshDatabase.NewKey("C"), Name = "先存" };
+            customers.AddToDatabase(taken);
+            var first = new Customer { CID = FreshDatabase.NewKey("C"), Name = "甲" };
+            var clash = new Customer { CID = taken.CID, Name = "乙" };
+            customers.AddToCache(first);
+            customers.AddToCache(clash);
+            Assert.Throws<SQLiteException>(() => customers.SaveChanges());
+            Assert.Equal(new[] { clash }, customers.AddEntities);
+            clash.CID = FreshDatabase.NewKey("C");
+            customers.SaveChanges();
+            Context.ReloadCustomer();
+            Assert.Equal(new[] { "先存", "甲", "乙" }, new[] { taken, first, clash }.Select(c => customers.Single(x => x.CID == c.CID).Name));
 
             var range = new DbTable<Bank> { new Bank { BName = FreshDatabase.NewKey("B") }, new Bank { BName = FreshDatabase.NewKey("B") } };
             table.AddRangeToDataBase(range);
