@@ -74,10 +74,10 @@ namespace Selvovio.CCManage.BLL.Tests
         public void CardFiguresByPeriodAndByDate()
         {
             int id = _period.PID;
-            Assert.Equal(new[] { 750m, 1000m, 1350m, 3000m }, new[] { _card.TotalRealConsume(id), _card.TotalRealPayBack(id), _card.TotalPlanConsume(id), _card.TotalPlanPayBack(id) });
+            Assert.Equal(new[] { 750m, 1000m, 1400m, 3000m }, new[] { _card.TotalRealConsume(id), _card.TotalRealPayBack(id), _card.TotalPlanConsume(id), _card.TotalPlanPayBack(id) });
             Assert.Equal(new[] { 750m, 1000m, 800m, 1000m }, new[] { _card.TotalRealConsume(From, Week), _card.TotalRealPayBack(From, Week), _card.TotalPlanConsume(From, Week), _card.TotalPlanPayBack(From, Week) });
-            Assert.Equal(3000m, _card.TotalPlanPayBack(From, To));
-            Assert.Equal(new[] { 5.85m, 5.85m, 10.53m }, new[] { _card.GetCost(id), _card.GetCost(From, To), _card.GetPlanCost(id) });
+            Assert.Equal(new[] { 1400m, 3000m }, new[] { _card.TotalPlanConsume(From, To), _card.TotalPlanPayBack(From, To) });
+            Assert.Equal(new[] { 5.85m, 5.85m, 10.92m }, new[] { _card.GetCost(id), _card.GetCost(From, To), _card.GetPlanCost(id) });
 
             Assert.True(_card.IsSettled(id));
             Assert.Equal("已结", _card.GetSettleMark(id));
@@ -108,6 +108,7 @@ namespace Selvovio.CCManage.BLL.Tests
             Assert.False(card.Valid);
 
             card = new CreditCard { BillDate = 10, PayDate = 25 };
+            Assert.Null(card.NoUsedate);
             var future = PlanSeed.AddPeriod(new DateTime(2099, 1, 1));
             Assert.Equal(new DateTime(2099, 1, 10), card.GetBillDate(future.PID, true));
             Assert.Equal(new DateTime(2099, 1, 25), card.GetPayDate(future.PID));
@@ -167,6 +168,8 @@ namespace Selvovio.CCManage.BLL.Tests
             Assert.Equal("(已刷) 交易商户:" + _merchant.MName + ";费率0.78%,交易金额:2900", swipe.ToString());
             swipe.MerchantID = capped.MID;
             Assert.Equal(20m, swipe.Cost);
+            swipe.MerchantID = -1;
+            Assert.Equal("(已刷) 交易商户:;费率0%,交易金额:2900", swipe.ToString());
 
             var back = new ConsumePlan { Type = 0, Amount = 1000, RealAmount = 900, PlanDealDate = "2030-01-05" };
             Assert.Equal(0m, back.Cost);

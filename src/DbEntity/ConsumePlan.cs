@@ -229,9 +229,8 @@ namespace Selvovio.CCManage.BLL.DbEntity
                 return string.Format("({2})交易类型:{0},交易金额:{1}", number, DealStatu == 0 ? Amount : RealAmount, DealStatu == 0 ? "未还" : "已还");
             else
             {
-                // Swipe plans need a merchant row for MerchantID, because MName and BusinessRate
-                // are read from the lookup result.
-                var merchant = DbContext.Instance.Merchant.Where(m => m.MID == this.MerchantID).FirstOrDefault();
+                // A swipe plan whose MerchantID has no merchant row shows an empty name and rate 0.
+                var merchant = DbContext.Instance.Merchant.Where(m => m.MID == this.MerchantID).FirstOrDefault() ?? new Merchant();
                 return string.Format("({3}) 交易商户:{0};费率{1}%,交易金额:{2}", merchant.MName, merchant.BusinessRate, DealStatu == 0 ? Amount : RealAmount, DealStatu == 0 ? "未刷" : "已刷");
             }
         }

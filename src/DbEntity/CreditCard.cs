@@ -204,8 +204,8 @@ namespace Selvovio.CCManage.BLL.DbEntity
         [DisplayIndex(5)]
         public string NoUsedate
         {
-            // Trim throws if the field was never assigned.
-            get { return _noUsedate.Trim(); }
+            // Null until assigned.
+            get { return _noUsedate == null ? null : _noUsedate.Trim(); }
             set { _noUsedate = value; }
         }
 
@@ -305,9 +305,10 @@ namespace Selvovio.CCManage.BLL.DbEntity
             get
             {
                 // Returns true only when the expiry date is strictly after today, so a card that
-                // expires today counts as expired; Parse throws if the stored text is null or not
-                // a date.
-                return DateTime.Parse(this._noUsedate) > DateTime.Now.Date;
+                // expires today counts as expired, as does one whose stored text is null or not a
+                // date.
+                DateTime noUseDate;
+                return DateTime.TryParse(this._noUsedate, out noUseDate) && noUseDate > DateTime.Now.Date;
             }
         }
 
@@ -463,8 +464,8 @@ namespace Selvovio.CCManage.BLL.DbEntity
 
         public override string ToString()
         {
-            // The bank is looked up by _bankID on each call.
-            var bank = DbContext.Instance.Bank.Where(b => { return b.BID == this._bankID; }).FirstOrDefault();
+            // The bank is looked up by _bankID on each call; with no such bank the name is empty.
+            var bank = DbContext.Instance.Bank.Where(b => { return b.BID == this._bankID; }).FirstOrDefault() ?? new Bank();
             // When both figures are 0 (before LoadPlan, or with no payback activity) only the
             // bank, card number and bill amount are shown; otherwise the paid and still-to-arrange
             // amounts are added.
@@ -598,7 +599,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
 
         /// <summary>
         /// Unlike GetCost, this has no DealStatu filter, so plans that were never dealt are costed
-        /// as well, still using their RealAmount.
+        /// as well; each is costed on its planned Amount.
         /// </summary>
         public decimal GetPlanCost(int periodID)
         {
@@ -611,7 +612,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             foreach (var plan in plansCost)
             {
                 var merchant = DbContext.Instance.Merchant.Where(m => { return m.MID == plan.MerchantID; }).FirstOrDefault();
-                cost += merchant.CaculateCost(plan.RealAmount);
+                cost += merchant.CaculateCost(plan.Amount);
             }
             return cost;
         }
@@ -657,7 +658,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         }
 
         /// <summary>
-        /// Includes Type 1 plans of every deal status, but sums RealAmount rather than Amount.
+        /// Includes Type 1 plans of every deal status and sums their planned Amount.
         /// </summary>
         public decimal TotalPlanConsume(int periodID)
         {
@@ -670,7 +671,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             var total = 0M;
             foreach (var p in plans)
             {
-                total += p.RealAmount;
+                total += p.Amount;
             }
 
             return total;
@@ -736,15 +737,15 @@ namespace Selvovio.CCManage.BLL.DbEntity
         }
 
         /// <summary>
-        /// Unlike the period overload, this one keeps only dealt plans and sums Amount rather than
-        /// RealAmount.
+        /// Like the period overload, no deal-status filter; sums Amount over every Type 1 plan in
+        /// the range.
         /// </summary>
         public decimal TotalPlanConsume(DateTime startDate, DateTime endDate)
         {
             return DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return System.DateTime.Parse(plan.PlanDealDate) >= startDate && System.DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                            plan.Type == 1 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                            plan.Type == 1 &&
                             plan.CreditCardNO == this.CardNo;
             }).Sum(p => { return p.Amount; });
         }
