@@ -138,8 +138,9 @@ namespace Selvovio.CCManage.BLL
                         throw new Exception("数据错误");
 
                     // Integer division then multiplying by 100 floors the draw to whole hundreds,
-                    // so 2873 becomes 2800; the upper bound of rd.Next is exclusive.
-                    decimal am = (decimal)(rd.Next(min, max) / 100 * 100);
+                    // so 2873 becomes 2800; the upper bound of rd.Next is exclusive. It is also kept
+                    // low enough to leave at least min for each later date.
+                    decimal am = (decimal)(rd.Next(min, Math.Min(max, (int)(card.PayBack - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100);
 
                     currentTotal += am;
                     dPlan.Amount = am;
@@ -354,8 +355,9 @@ namespace Selvovio.CCManage.BLL
                     if (min >= max)
                         throw new Exception("数据错误");
 
-                    // Floored to whole hundreds, as in CreatPlan.
-                    decimal am = (decimal)(rd.Next(min, max) / 100 * 100);
+                    // Floored to whole hundreds and kept low enough for the later dates, as in
+                    // CreatPlan.
+                    decimal am = (decimal)(rd.Next(min, Math.Min(max, (int)(_card.NotPlan - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100);
                     currentTotal += am;
                     planAmount = am;
                 }
@@ -516,13 +518,12 @@ namespace Selvovio.CCManage.BLL
                         tmpMoney = rd.Next((int)fullLow, (int)fullHigh);
                     }
 
-                    // Traced: the previous entry drops to a quarter of its amount, and tmpMoney
-                    // gains a quarter of that reduced value; 800 becomes 200 and tmpMoney gains
-                    // 50.
+                    // Three quarters of the previous entry move to this one; 800 becomes 200 and
+                    // tmpMoney gains 600.
                     if (tmpMoney < 1)
                     {
+                        tmpMoney += (deviceList[i - 1].Amount * 3) / 4;
                         deviceList[i - 1].Amount -= (deviceList[i - 1].Amount * 3) / 4;
-                        tmpMoney += deviceList[i - 1].Amount / 4;
                     }
 
                     // GeneratePlan may lower tmpMoney to fit the merchant's limit; totalAm then
@@ -546,24 +547,24 @@ namespace Selvovio.CCManage.BLL
 
             decimal serplus = totalAmount - newTotal;
 
-            // For each entry, tmp is the shortfall minus that entry's amount, and entries with tmp
-            // of 5 or less are skipped. Otherwise it adds tmp, or the merchant limit if smaller,
-            // less 1 to 4. With shortfall 1500, amount 400 and limit 3000, about 1096 to 1099 is
+            // For each entry, tmp is the room left under its merchant's limit, and entries with
+            // tmp of 5 or less are skipped. Otherwise it adds tmp, or the shortfall if smaller,
+            // less 1 to 4. With shortfall 1500, amount 400 and limit 3000, about 1496 to 1499 is
             // added.
             if (serplus > 6)
             {
                 foreach (var p in deviceList)
                 {
                     Merchant planMer = DbContext.Instance.Merchant.Where(m => m.MID == p.MerchantID).FirstOrDefault();
-                    decimal tmp = serplus - p.Amount;
+                    decimal tmp = planMer.ConsumeLimit - p.Amount;
 
                     if (tmp <= 5)
                         continue;
 
                     decimal addAm = 0;
 
-                    if (tmp > planMer.ConsumeLimit)
-                        addAm = planMer.ConsumeLimit - rd.Next(1, 5);
+                    if (tmp > serplus)
+                        addAm = serplus - rd.Next(1, 5);
                     else
                         addAm = tmp - rd.Next(1, 5);
 

@@ -163,6 +163,36 @@ namespace Selvovio.CCManage.BLL.Tests
         }
 
         [Fact]
+        public void CreatePlanKeepsEveryDayAndSwipeInBounds()
+        {
+            // Twenty dates of eight swipes each: the draws for the early dates may add up to more
+            // than the bill, and those for a day's early swipes to more than the day.
+            var manyDays = new PlanRule { EnableWeekDays = "1111111", PURGenral = 54, PURTopClass = 53, PURMealEntertainment = 53, PaybackTimes = 20 };
+            var card = Seed.CardWith(c => c.NotPlan = 160000);
+            var factory = new PlanFactory(manyDays, card);
+            for (int run = 0; run < 40; run++)
+            {
+                var backs = factory.CreatePlan(Seed.Period.PID).Where(p => p.Type == (int)DeviceType.归还).ToList();
+                Assert.Equal(card.NotPlan, backs.Sum(p => p.Amount));
+                Assert.All(backs, p => Assert.True(p.Amount >= 4000));
+            }
+
+            // Days beyond what two merchants take: a shortfall stays only when no swipe has room.
+            var twoADay = new PlanRule { EnableWeekDays = "1111111", PURGenral = 2, PURTopClass = 2, PURMealEntertainment = 2, PaybackTimes = 3 };
+            factory = new PlanFactory(twoADay, Seed.CardWith(c => c.NotPlan = 120000));
+            for (int run = 0; run < 30; run++)
+            {
+                var plans = factory.CreatePlan(Seed.Period.PID);
+                foreach (var back in plans.Where(p => p.Type == (int)DeviceType.归还))
+                {
+                    var swipes = plans.Where(p => p.Type == (int)DeviceType.刷卡 && p.PlanDealDate == back.PlanDealDate).ToList();
+                    Assert.All(swipes, p => Assert.InRange(p.Amount, 1m, p.Merchant.ConsumeLimit));
+                    Assert.True(back.Amount - swipes.Sum(p => p.Amount) <= 6 || swipes.All(p => p.Merchant.ConsumeLimit - p.Amount <= 5));
+                }
+            }
+        }
+
+        [Fact]
         public void EnableWeekDaysTakesSevenDaysOnly()
         {
             var rule = new PlanRule();
@@ -194,6 +224,11 @@ namespace Selvovio.CCManage.BLL.Tests
                 Assert.Equal(day[0].Amount, day.Skip(1).Sum(p => p.Amount));
                 Assert.All(day, p => Assert.Equal(day[0].PlanDealDate, p.PlanDealDate));
             });
+
+            // Fifteen dates: the draws for the early ones may add up to more than PayBack.
+            factory = new PlanFactory(new PlanRule { EnableWeekDays = "1111111", PaybackTimes = 15 }, Seed.Card);
+            for (int run = 0; run < 100; run++)
+                Assert.All(factory.CreatPlan(Seed.Period.PID, Seed.Card.CardNo).Where(p => p.Type == (int)DeviceType.归还), p => Assert.True(p.Amount >= 1000));
 
             Assert.Equal("没有找到指定的信用卡,银行卡号:0000", Assert.Throws<Exception>(() => factory.CreatPlan(Seed.Period.PID, "0000")).Message);
         }
