@@ -99,11 +99,11 @@ namespace Selvovio.CCManage.BLL
         public static bool Open()
         {
             // The code treats 0x90 from SDT_OpenPort as success. The first loop tries ports 1001
-            // to 1015; the second tries 1 to 15, but only when the first found nothing. The first
+            // to 1016; the second tries 1 to 16, but only when the first found nothing. The first
             // port that opens is kept in _port.
             int port = 1001;//usb接口
             bool result = false;
-            for (port = 1001; port < 1016; port++)//1001 ----1016
+            for (port = 1001; port <= 1016; port++)//1001 ----1016
             {
                 if (SDT_OpenPort(port) == 0x90)
                 {
@@ -115,7 +115,7 @@ namespace Selvovio.CCManage.BLL
 
             if (!result)
             {
-                for (port = 1; port < 16; port++) //1----16
+                for (port = 1; port <= 16; port++) //1----16
                 {
                     if (SDT_OpenPort(port) == 0x90)
                     {

@@ -60,9 +60,10 @@ namespace Selvovio.CCManage.BLL
                 fs.Close();
 
                 CopIDCardReader.GetBmp(string.Format(Application.StartupPath + "/Photos/{0}.wlt", IDCardNo + "_" + Name), 2);
-                FileStream fs2 = new FileStream(photoPath, FileMode.Open);
-                this.Photo = Image.FromStream(fs2);
-                fs2.Close();
+                // The photo is copied out of the file, which is closed even when decoding fails.
+                using (FileStream fs2 = new FileStream(photoPath, FileMode.Open))
+                using (Image image = Image.FromStream(fs2))
+                    this.Photo = new Bitmap(image);
             }
             catch (Exception ex)
             {

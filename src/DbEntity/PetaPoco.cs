@@ -110,14 +110,14 @@ namespace Selvovio.CCManage.BLL.DbEntity
                 var d1 = (DisplayIndexAttribute[])p1.GetCustomAttributes(typeof(DisplayIndexAttribute), false);
                 var d2 = (DisplayIndexAttribute[])p2.GetCustomAttributes(typeof(DisplayIndexAttribute), false);
                 if ((d2 == null) || (d2.Length == 0))
-                    return -1;
+                    return ((d1 == null) || (d1.Length == 0)) ? 0 : -1;
                 if ((d1 == null) || (d1.Length == 0))
                     return 1;
 
 
                 if (d1[0].Index > d2[0].Index)
                     return 1;
-                return -1;
+                return d1[0].Index == d2[0].Index ? 0 : -1;
 
             });
         }
