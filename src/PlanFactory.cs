@@ -88,7 +88,7 @@ namespace Selvovio.CCManage.BLL
             // of this method.
             Random rd = new Random((int)DateTime.Now.Ticks);
 
-            int allMerchantCount = DbContext.Instance.Merchant.Where(m => (bool)m.Enable).Count();
+            int allMerchantCount = DbContext.Instance.Merchant.Where(m => m.Enable).Count();
 
             // Per-type caps are the rule's per-merchant count times the number of enabled
             // merchants; the lines below lower each cap to the number of enabled merchants of that
@@ -99,9 +99,9 @@ namespace Selvovio.CCManage.BLL
 
             var merQr = DbContext.GetMerchant(DbContext.Instance);
 
-            var publicMer = merQr.Where(m => m.BusinessTypeName == "公益类" && (bool)m.Enable);
-            var youhuiMer = merQr.Where(m => m.BusinessTypeName == "优惠类" && (bool)m.Enable);
-            var standerList = merQr.Where(m => m.BusinessTypeName == "标准类" && (bool)m.Enable);
+            var publicMer = merQr.Where(m => m.BusinessTypeName == "公益类" && m.Enable);
+            var youhuiMer = merQr.Where(m => m.BusinessTypeName == "优惠类" && m.Enable);
+            var standerList = merQr.Where(m => m.BusinessTypeName == "标准类" && m.Enable);
 
             //如果按这个公司的规则设置最多只能刷的次数大于可使用的商户数，那更新为总的最大可用商户数，为了下面的概率计算
             totalMaxGeneral = totalMaxGeneral > standerList.Count() ? standerList.Count() : totalMaxGeneral;
@@ -140,7 +140,7 @@ namespace Selvovio.CCManage.BLL
                     // Integer division then multiplying by 100 floors the draw to whole hundreds,
                     // so 2873 becomes 2800; the upper bound of rd.Next is exclusive. It is also kept
                     // low enough to leave at least min for each later date.
-                    decimal am = (decimal)(rd.Next(min, Math.Min(max, (int)(card.PayBack - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100);
+                    decimal am = rd.Next(min, Math.Min(max, (int)(card.PayBack - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100;
 
                     currentTotal += am;
                     dPlan.Amount = am;
@@ -262,9 +262,9 @@ namespace Selvovio.CCManage.BLL
 
             var merQr = DbContext.GetMerchant(DbContext.Instance);
 
-            var standerList = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && (bool)m.Enable);
-            var health = merQr.Where(m => m.BusinessTypeName == BusinessType.优惠类.ToString() && (bool)m.Enable);
-            var public_Public = merQr.Where(m => m.BusinessTypeName == BusinessType.公益类.ToString() && (bool)m.Enable);
+            var standerList = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && m.Enable);
+            var health = merQr.Where(m => m.BusinessTypeName == BusinessType.优惠类.ToString() && m.Enable);
+            var public_Public = merQr.Where(m => m.BusinessTypeName == BusinessType.公益类.ToString() && m.Enable);
 
             // Upper bound on what merchants can absorb: each type's quota times the largest
             // ConsumeLimit in that type, with 0 when the type has no enabled merchants. For
@@ -346,7 +346,7 @@ namespace Selvovio.CCManage.BLL
                 {
                     // With EnableTest, the first date gets a small multiple of 10 between 20 and
                     // 90 instead of a banded amount.
-                    decimal am = (decimal)(rd.Next(20, 100) / 10 * 10);
+                    decimal am = rd.Next(20, 100) / 10 * 10;
                     currentTotal += am;
                     planAmount = am;
                 }
@@ -357,7 +357,7 @@ namespace Selvovio.CCManage.BLL
 
                     // Floored to whole hundreds and kept low enough for the later dates, as in
                     // CreatPlan.
-                    decimal am = (decimal)(rd.Next(min, Math.Min(max, (int)(_card.NotPlan - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100);
+                    decimal am = rd.Next(min, Math.Min(max, (int)(_card.NotPlan - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100;
                     currentTotal += am;
                     planAmount = am;
                 }
@@ -709,23 +709,23 @@ namespace Selvovio.CCManage.BLL
 
             var internetM = merchantQry.Where(m =>
                 m.BusinessTypeName == "民生类"
-                && (bool)m.Enable);
+                && m.Enable);
 
             var houseM = merchantQry.Where(m =>
                 m.BusinessTypeName == "房车类"
-                && (bool)m.Enable);
+                && m.Enable);
 
             var publicM = merchantQry.Where(m =>
                 m.BusinessTypeName == "公益类"
-                && (bool)m.Enable);
+                && m.Enable);
 
             var upModeM = merchantQry.Where(m =>
                 m.BusinessTypeName == "优惠类"
-                && (bool)m.Enable);
+                && m.Enable);
 
             var otherM = merchantQry.Where(m =>
                 m.BusinessTypeName == "一般类"
-                && (bool)m.Enable);
+                && m.Enable);
 
 
             if (level == (int)MerchantLevelType.从众越高属性低生活百)

@@ -55,8 +55,8 @@ namespace Selvovio.CCManage.BLL
             }
             else
             {
-                int i1 = (short)(ZW[0]);
-                int i2 = (short)(ZW[1]);
+                int i1 = ZW[0];
+                int i2 = ZW[1];
                 // The two bytes form one number with the first byte high: bytes 180 and 160 give
                 // 180 * 256 + 160 = 46240, which falls in the range that returns "C".
                 iCnChar = i1 * 256 + i2;
