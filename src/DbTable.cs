@@ -33,9 +33,7 @@ namespace Selvovio.CCManage.BLL
             {
                 // Returns a copy, so a caller adding to or clearing the result does not change
                 // what SaveChanges will insert.
-                TEntity[] temp = new TEntity[this.addedEntities.Count];
-                this.addedEntities.CopyTo(temp);
-                return temp.ToList();
+                return this.addedEntities.ToList();
             }
         }
         /// <summary>
@@ -160,9 +158,7 @@ namespace Selvovio.CCManage.BLL
         {
             // Only the database row changes. The list is not touched, and listeners receive the
             // same instance that was passed in.
-            string cmdStr = SQLGenerator.Update((IEntity)(object)entity);
-
-            this.ExcuteCmd(cmdStr);
+            this.ExcuteCmd(SQLGenerator.Update((IEntity)(object)entity));
 
             this.OnEneityChanged(entity);
         }
@@ -171,11 +167,10 @@ namespace Selvovio.CCManage.BLL
         {
             // Builds a new IEntity table from any sequence by casting each element; nothing is
             // written to the database and no events fire.
-            DbTable<IEntity> resultTable = new DbTable<IEntity>(); ;
+            DbTable<IEntity> resultTable = new DbTable<IEntity>();
             foreach (TEntity e in source)
             {
-                var entity = (IEntity)(object)e;
-                resultTable.Add(entity);
+                resultTable.Add((IEntity)(object)e);
             }
 
             return resultTable;

@@ -364,14 +364,11 @@ namespace Selvovio.CCManage.BLL
 
                 // For the 归还 type, GeneratePlan neither changes planAmount nor looks up a
                 // merchant, so merchant 0 is passed.
-                var tmpPeriodPlan1 = GeneratePlan(period, payDate[i], (int)DeviceType.归还, ref planAmount, 0);
-                currentPlan.Add(tmpPeriodPlan1);
+                currentPlan.Add(GeneratePlan(period, payDate[i], (int)DeviceType.归还, ref planAmount, 0));
 
                 // realPaybackTimes and payDate both hold PaybackTimes entries, so index i pairs
                 // each date with its swipe count.
-                List<ConsumePlan> planDevice = GenerateConsumePlan(period, payDate[i], planAmount, realPaybackTimes[i], usedMerchants);
-
-                currentPlan.AddRange(planDevice);
+                currentPlan.AddRange(GenerateConsumePlan(period, payDate[i], planAmount, realPaybackTimes[i], usedMerchants));
             }
 
             return currentPlan;

@@ -167,8 +167,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             {
                 // Runs a query on every access and returns null when no merchant has this
                 // MerchantID.
-                var tmp = DbContext.Instance.Merchant.Where(m => m.MID == MerchantID).FirstOrDefault();
-                return tmp;
+                return DbContext.Instance.Merchant.Where(m => m.MID == MerchantID).FirstOrDefault();
             }
         }
 
@@ -178,8 +177,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             {
                 // Matches CardNo to CreditCardNO exactly; the result is null when the card is not
                 // found.
-                var tmp = DbContext.Instance.CreditCard.Where(c => c.CardNo == CreditCardNO).FirstOrDefault();
-                return tmp;
+                return DbContext.Instance.CreditCard.Where(c => c.CardNo == CreditCardNO).FirstOrDefault();
             }
         }
 
