@@ -98,7 +98,7 @@ namespace Selvovio.CCManage.BLL
             {
                 // Error code 19 is rewritten as a duplicate message built from the text after the
                 // first colon, so "A: B" becomes " B重复". Any other SQLite error is rethrown.
-                if (ex.ErrorCode == 19)
+                if (ex.ErrorCode == (int)SQLiteErrorCode.Constraint)
                 {
                     throw new Exception(string.Format("{0}重复", ex.Message.Split(':')[1]));
                 }

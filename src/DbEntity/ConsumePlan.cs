@@ -190,7 +190,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             get
             {//成本==（刷卡金额*实际费率）
                 // Repayment plans (Type 0) incur no swipe cost.
-                if (Type == 0) return decimal.Zero;
+                if (Type == (int)PlanType.Back) return decimal.Zero;
                 // Joins Business to Merchant on BusinessID and keeps the category of this plan's
                 // merchant; a missing merchant or category leaves business null.
                 var business = (from a in
@@ -217,13 +217,13 @@ namespace Selvovio.CCManage.BLL.DbEntity
         public override string ToString()
         {
             // number holds the type label used in the text: 还 for Type 0, 刷 otherwise.
-            var number = Type == 0 ? "还" : "刷";
+            var number = Type == (int)PlanType.Back ? "还" : "刷";
             // PlanDealDate must parse as a date, or DateTime.Parse throws before any text is
             // built.
             var date = DateTime.Parse(PlanDealDate);
             // Unsettled plans (DealStatu 0) show the planned Amount and a not-yet status; settled
             // ones show RealAmount.
-            if (this.Type == 0)
+            if (this.Type == (int)PlanType.Back)
                 return string.Format("({2})交易类型:{0},交易金额:{1}", number, DealStatu == 0 ? Amount : RealAmount, DealStatu == 0 ? "未还" : "已还");
             else
             {

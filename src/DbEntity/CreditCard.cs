@@ -564,7 +564,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             var plansCost = DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return DateTime.Parse(plan.PlanDealDate) >= startDate && DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                    plan.Type == 1 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                    plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
             decimal cost = 0M;
@@ -585,7 +585,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             var plansCost = DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return plan.PeriodID == peiodID &&
-                    plan.Type == 1 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                    plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
             decimal cost = 0M;
@@ -605,7 +605,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         {
             var plansCost = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == periodID && plan.Type == 1 &&
+                return plan.PeriodID == periodID && plan.Type == (int)ConsumePlan.PlanType.Consume &&
                         plan.CreditCardNO == this.CardNo;
             });
             decimal cost = 0M;
@@ -624,7 +624,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == peiodID && plan.Type == 1 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                return plan.PeriodID == peiodID && plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
 
@@ -644,7 +644,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == peiodID && plan.Type == 0 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                return plan.PeriodID == peiodID && plan.Type == (int)ConsumePlan.PlanType.Back && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
 
@@ -664,7 +664,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == periodID && plan.Type == 1 &&
+                return plan.PeriodID == periodID && plan.Type == (int)ConsumePlan.PlanType.Consume &&
                     plan.CreditCardNO == this.CardNo;
             });
 
@@ -684,7 +684,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == periodID && plan.Type == 0 &&
+                return plan.PeriodID == periodID && plan.Type == (int)ConsumePlan.PlanType.Back &&
                     plan.CreditCardNO == this.CardNo;
             });
 
@@ -706,7 +706,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             return DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return System.DateTime.Parse(plan.PlanDealDate) >= startDate && System.DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                            plan.Type == 1 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                            plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                             plan.CreditCardNO == this.CardNo;
             }).Sum(p => { return p.RealAmount; });
         }
@@ -719,7 +719,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             return DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return System.DateTime.Parse(plan.PlanDealDate) >= startDate && System.DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                            plan.Type == 0 && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                            plan.Type == (int)ConsumePlan.PlanType.Back && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                             plan.CreditCardNO == this.CardNo;
             }).Sum(p => { return p.RealAmount; });
         }
@@ -732,7 +732,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             return DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return System.DateTime.Parse(plan.PlanDealDate) >= startDate && System.DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                            plan.Type == 0 && plan.CreditCardNO == this.CardNo;
+                            plan.Type == (int)ConsumePlan.PlanType.Back && plan.CreditCardNO == this.CardNo;
             }).Sum(p => { return p.Amount; });
         }
 
@@ -745,7 +745,7 @@ namespace Selvovio.CCManage.BLL.DbEntity
             return DbContext.Instance.ConsumePlan.Where(plan =>
             {
                 return System.DateTime.Parse(plan.PlanDealDate) >= startDate && System.DateTime.Parse(plan.PlanDealDate) <= endDate &&
-                            plan.Type == 1 &&
+                            plan.Type == (int)ConsumePlan.PlanType.Consume &&
                             plan.CreditCardNO == this.CardNo;
             }).Sum(p => { return p.Amount; });
         }
