@@ -43,7 +43,7 @@ namespace Selvovio.CCManage.BLL
         private static extern int SDT_ClosePort(int iPort);
         //复位读卡模块
         [DllImport("sdtapi.dll", CallingConvention = CallingConvention.StdCall)]
-        private static extern int SDT_ResetSAM(int iProt, int iIfOpen);
+        private static extern int SDT_ResetSAM(int iPort, int iIfOpen);
         //  读取照片
         [DllImport("WltRS.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern int GetBmp(String Wlt_File, int intf);

@@ -101,10 +101,10 @@ namespace Selvovio.CCManage.BLL
 
             var publicMer = merQr.Where(m => m.BusinessTypeName == "公益类" && m.Enable);
             var youhuiMer = merQr.Where(m => m.BusinessTypeName == "优惠类" && m.Enable);
-            var standerList = merQr.Where(m => m.BusinessTypeName == "标准类" && m.Enable);
+            var standardMer = merQr.Where(m => m.BusinessTypeName == "标准类" && m.Enable);
 
             //如果按这个公司的规则设置最多只能刷的次数大于可使用的商户数，那更新为总的最大可用商户数，为了下面的概率计算
-            totalMaxGeneral = totalMaxGeneral > standerList.Count() ? standerList.Count() : totalMaxGeneral;
+            totalMaxGeneral = totalMaxGeneral > standardMer.Count() ? standardMer.Count() : totalMaxGeneral;
             totalMaxHomeCar = totalMaxHomeCar > youhuiMer.Count() ? youhuiMer.Count() : totalMaxHomeCar;
             totalMaxPublic = totalMaxPublic > publicMer.Count() ? publicMer.Count() : totalMaxPublic;
 
@@ -156,15 +156,15 @@ namespace Selvovio.CCManage.BLL
                 for (int times = 0; times < deviceCount; times++)
                 {
 
-                    ConsumePlan devic = new ConsumePlan();
-                    currentPlan.Add(devic);
-                    devic.CreditCardNO = creditCardNo;
-                    devic.DealStatu = (int)DealStatu.交易计划中;
-                    devic.PeriodID = periodID;
-                    devic.PeriodMonth = period.Month;
-                    devic.PeriodName = period.PName;
-                    devic.PlanDealDate = payDate[i].Date.ToString("yyyy-MM-dd");
-                    devic.Type = (int)DeviceType.刷卡;
+                    ConsumePlan device = new ConsumePlan();
+                    currentPlan.Add(device);
+                    device.CreditCardNO = creditCardNo;
+                    device.DealStatu = (int)DealStatu.交易计划中;
+                    device.PeriodID = periodID;
+                    device.PeriodMonth = period.Month;
+                    device.PeriodName = period.PName;
+                    device.PlanDealDate = payDate[i].Date.ToString("yyyy-MM-dd");
+                    device.Type = (int)DeviceType.刷卡;
 
                     // The last swipe takes the day amount minus the earlier swipes, so the swipes
                     // for the date add up to dPlan.Amount.
@@ -173,7 +173,7 @@ namespace Selvovio.CCManage.BLL
 
                         decimal freeamount = dPlan.Amount - MerParAm;
 
-                        devic.Amount = freeamount;
+                        device.Amount = freeamount;
                         // Bands: above 10000 gives 5, above 2500 gives 4, above 700 gives 3, above
                         // 50 gives 2, otherwise 1; for example, 800 gives 3.
                         if (freeamount > 10000)
@@ -196,21 +196,21 @@ namespace Selvovio.CCManage.BLL
                     {
                         // Earlier swipes draw a whole number from 0 up to, but excluding, the
                         // amount still unassigned, with both operands truncated to int.
-                        decimal amont = decimal.Round(rd.Next(0, (int)dPlan.Amount - (int)MerParAm));
-                        MerParAm += amont;
+                        decimal amount = decimal.Round(rd.Next(0, (int)dPlan.Amount - (int)MerParAm));
+                        MerParAm += amount;
 
-                        devic.Amount = amont;
+                        device.Amount = amount;
 
-                        if (amont > 10000)
+                        if (amount > 10000)
                             serLevel = 5;
 
-                        else if (amont > 2500 && amont <= 10000)
+                        else if (amount > 2500 && amount <= 10000)
                             serLevel = 4;
 
-                        else if (amont > 700 && amont <= 2500)
+                        else if (amount > 700 && amount <= 2500)
                             serLevel = 3;
 
-                        else if (amont > 50 && amont <= 700)
+                        else if (amount > 50 && amount <= 700)
                             serLevel = 2;
 
                         else
@@ -262,16 +262,16 @@ namespace Selvovio.CCManage.BLL
 
             var merQr = DbContext.GetMerchant(DbContext.Instance);
 
-            var standerList = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && m.Enable);
-            var health = merQr.Where(m => m.BusinessTypeName == BusinessType.优惠类.ToString() && m.Enable);
-            var public_Public = merQr.Where(m => m.BusinessTypeName == BusinessType.公益类.ToString() && m.Enable);
+            var standardMer = merQr.Where(m => m.BusinessTypeName == BusinessType.标准类.ToString() && m.Enable);
+            var youhuiMer = merQr.Where(m => m.BusinessTypeName == BusinessType.优惠类.ToString() && m.Enable);
+            var publicMer = merQr.Where(m => m.BusinessTypeName == BusinessType.公益类.ToString() && m.Enable);
 
             // Upper bound on what merchants can absorb: each type's quota times the largest
             // ConsumeLimit in that type, with 0 when the type has no enabled merchants. For
             // example, 3×5000 + 2×5000 + 1×2000 gives 27000, so a NotPlan of 30000 throws.
-            decimal totalLimit = _rule.PURGenral * (standerList.Count() == 0 ? 0 : standerList.Max(m => m.ConsumeLimit))
-                            + _rule.PURTopClass * (health.Count() == 0 ? 0 : health.Max(m => m.ConsumeLimit))
-                            + _rule.PURMealEntertainment * (public_Public.Count() == 0 ? 0 : public_Public.Max(m => m.ConsumeLimit));
+            decimal totalLimit = _rule.PURGenral * (standardMer.Count() == 0 ? 0 : standardMer.Max(m => m.ConsumeLimit))
+                            + _rule.PURTopClass * (youhuiMer.Count() == 0 ? 0 : youhuiMer.Max(m => m.ConsumeLimit))
+                            + _rule.PURMealEntertainment * (publicMer.Count() == 0 ? 0 : publicMer.Max(m => m.ConsumeLimit));
 
             if (totalLimit < this._card.NotPlan)
                 throw new Exception(string.Format("当前计划中允许安排的商户的总消费额度：{0}元,小于要还款的数量{1}元，请提高商户的最大消费额度，或者增加刷卡次数", totalLimit, _card.NotPlan));
@@ -459,10 +459,10 @@ namespace Selvovio.CCManage.BLL
             // later tries cycle through enum values 0, 1 and 2.
             int startIndex = rd.Next(0, 5);
 
-            // totalAmount 3000 over 3 trades gives perAmont 1000, a low of 700 and a high of 1300.
-            decimal perAmont = totalAmount / tradeTimes;
-            decimal fullLow = perAmont - (decimal)((float)perAmont * 0.3);
-            decimal fullHigh = perAmont + (decimal)((float)perAmont * 0.3);
+            // totalAmount 3000 over 3 trades gives perAmount 1000, a low of 700 and a high of 1300.
+            decimal perAmount = totalAmount / tradeTimes;
+            decimal fullLow = perAmount - (decimal)((float)perAmount * 0.3);
+            decimal fullHigh = perAmount + (decimal)((float)perAmount * 0.3);
 
             fullLow = fullLow < 0 ? 0 : fullLow;
 
@@ -542,13 +542,13 @@ namespace Selvovio.CCManage.BLL
 
             decimal newTotal = deviceList.Sum(p => p.Amount);
 
-            decimal serplus = totalAmount - newTotal;
+            decimal surplus = totalAmount - newTotal;
 
             // For each entry, tmp is the room left under its merchant's limit, and entries with
             // tmp of 5 or less are skipped. Otherwise it adds tmp, or the shortfall if smaller,
             // less 1 to 4. With shortfall 1500, amount 400 and limit 3000, about 1496 to 1499 is
             // added.
-            if (serplus > 6)
+            if (surplus > 6)
             {
                 foreach (var p in deviceList)
                 {
@@ -560,15 +560,15 @@ namespace Selvovio.CCManage.BLL
 
                     decimal addAm = 0;
 
-                    if (tmp > serplus)
-                        addAm = serplus - rd.Next(1, 5);
+                    if (tmp > surplus)
+                        addAm = surplus - rd.Next(1, 5);
                     else
                         addAm = tmp - rd.Next(1, 5);
 
                     if (addAm <= 0)
                         continue;
 
-                    serplus -= addAm;
+                    surplus -= addAm;
                     p.Amount += addAm;
                 }
             }

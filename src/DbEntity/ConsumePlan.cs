@@ -216,15 +216,15 @@ namespace Selvovio.CCManage.BLL.DbEntity
         #region Override Function
         public override string ToString()
         {
-            // number holds the type label used in the text: 还 for Type 0, 刷 otherwise.
-            var number = Type == (int)PlanType.Back ? "还" : "刷";
+            // typeName is the type label used in the text: 还 for Type 0, 刷 otherwise.
+            var typeName = Type == (int)PlanType.Back ? "还" : "刷";
             // PlanDealDate must parse as a date, or DateTime.Parse throws before any text is
             // built.
             var date = DateTime.Parse(PlanDealDate);
             // Unsettled plans (DealStatu 0) show the planned Amount and a not-yet status; settled
             // ones show RealAmount.
             if (this.Type == (int)PlanType.Back)
-                return string.Format("({2})交易类型:{0},交易金额:{1}", number, DealStatu == 0 ? Amount : RealAmount, DealStatu == 0 ? "未还" : "已还");
+                return string.Format("({2})交易类型:{0},交易金额:{1}", typeName, DealStatu == 0 ? Amount : RealAmount, DealStatu == 0 ? "未还" : "已还");
             else
             {
                 // A swipe plan whose MerchantID has no merchant row shows an empty name and rate 0.

@@ -580,11 +580,11 @@ namespace Selvovio.CCManage.BLL.DbEntity
         /// Same cost calculation as the date-range overload, but it selects plans by period ID
         /// instead of parsing deal dates.
         /// </summary>
-        public decimal GetCost(int peiodID)
+        public decimal GetCost(int periodID)
         {
             var plansCost = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == peiodID &&
+                return plan.PeriodID == periodID &&
                     plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
@@ -620,11 +620,11 @@ namespace Selvovio.CCManage.BLL.DbEntity
         /// <summary>
         /// Sums RealAmount over dealt Type 1 plans of the period; returns 0 when there are none.
         /// </summary>
-        public decimal TotalRealConsume(int peiodID)
+        public decimal TotalRealConsume(int periodID)
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == peiodID && plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                return plan.PeriodID == periodID && plan.Type == (int)ConsumePlan.PlanType.Consume && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
 
@@ -640,11 +640,11 @@ namespace Selvovio.CCManage.BLL.DbEntity
         /// <summary>
         /// Same as TotalRealConsume, but for dealt Type 0 plans.
         /// </summary>
-        public decimal TotalRealPayBack(int peiodID)
+        public decimal TotalRealPayBack(int periodID)
         {
             var plans = DbContext.Instance.ConsumePlan.Where(plan =>
             {
-                return plan.PeriodID == peiodID && plan.Type == (int)ConsumePlan.PlanType.Back && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
+                return plan.PeriodID == periodID && plan.Type == (int)ConsumePlan.PlanType.Back && plan.DealStatu == (int)(ConsumePlan.DealType.Deal) &&
                     plan.CreditCardNO == this.CardNo;
             });
 
