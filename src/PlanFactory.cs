@@ -138,9 +138,8 @@ namespace Selvovio.CCManage.BLL
                         throw new Exception("数据错误");
 
                     // Integer division then multiplying by 100 floors the draw to whole hundreds,
-                    // so 2873 becomes 2800; the upper bound of rd.Next is exclusive. It is also kept
-                    // low enough to leave at least min for each later date.
-                    decimal am = rd.Next(min, Math.Min(max, (int)(card.PayBack - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100;
+                    // so 2873 becomes 2800; the upper bound of rd.Next is exclusive.
+                    decimal am = DrawDayAmount(rd, min, max, card.PayBack - currentTotal, payDate.Count - 1 - i);
 
                     currentTotal += am;
                     dPlan.Amount = am;
@@ -355,9 +354,8 @@ namespace Selvovio.CCManage.BLL
                     if (min >= max)
                         throw new Exception("数据错误");
 
-                    // Floored to whole hundreds and kept low enough for the later dates, as in
-                    // CreatPlan.
-                    decimal am = rd.Next(min, Math.Min(max, (int)(_card.NotPlan - currentTotal) - min * (payDate.Count - 1 - i))) / 100 * 100;
+                    // Floored to whole hundreds, as in CreatPlan.
+                    decimal am = DrawDayAmount(rd, min, max, _card.NotPlan - currentTotal, payDate.Count - 1 - i);
                     currentTotal += am;
                     planAmount = am;
                 }
@@ -386,6 +384,15 @@ namespace Selvovio.CCManage.BLL
         /// GetRandomMerchant all draw from it, so their picks depend on call order.
         /// </summary>
         private Random rd;
+
+        /// <summary>
+        /// Draws one date's amount from min up to max, floored to whole hundreds, and kept low
+        /// enough to leave at least min for each of the laterDates still to plan.
+        /// </summary>
+        private static decimal DrawDayAmount(Random rd, int min, int max, decimal remaining, int laterDates)
+        {
+            return rd.Next(min, Math.Min(max, (int)remaining - min * laterDates)) / 100 * 100;
+        }
 
         /// <summary>
         /// Builds one ConsumePlan. For swipe entries whose merchant is found, it caps the amount
