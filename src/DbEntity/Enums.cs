@@ -20,12 +20,12 @@ namespace Selvovio.CCManage.BLL.DbEntity
     }
 
     /// <summary>
-    /// 计划类型(ConsumePlan.Type)
+    /// 计划类型(ConsumePlan.Type),即 ConsumePlan.PlanType 的中文名
     /// </summary>
     public enum DeviceType
     {
-        归还 = 0,
-        刷卡 = 1
+        归还 = (int)ConsumePlan.PlanType.Back,
+        刷卡 = (int)ConsumePlan.PlanType.Consume
     }
 
     /// <summary>
